@@ -25,7 +25,7 @@ namespace Impinj.OctaneSdk
 
         public bool Matches(TargetTag target)
         {
-            if (target == null || String.IsNullOrEmpty(target.Data))
+            if (String.IsNullOrEmpty(target.Data))
             {
                 return true;
             }
@@ -60,18 +60,13 @@ namespace Impinj.OctaneSdk
 
         private TagReadOpResult Read(TagReadOp op)
         {
-            ushort[] bank = Bank(op.MemoryBank);
-            if (op.WordPointer + op.WordCount > bank.Length)
-            {
-                return new TagReadOpResult { Result = ReadResultStatus.MemoryOverrun };
-            }
             // Reads carry no password, so a locked password field can't be read once the access
             // password is set.
             if (AccessPassword != 0 && AnyFieldBitSet(op.MemoryBank, op.WordPointer, op.WordCount, 0, KillPasswordField, AccessPasswordField))
             {
                 return new TagReadOpResult { Result = ReadResultStatus.MemoryLocked };
             }
-            return new TagReadOpResult { Result = ReadResultStatus.Success, Data = new TagData(bank.Skip(op.WordPointer).Take(op.WordCount).ToArray()) };
+            return new TagReadOpResult { Result = ReadResultStatus.Success, Data = new TagData(Bank(op.MemoryBank).Skip(op.WordPointer).Take(op.WordCount).ToArray()) };
         }
 
         private TagWriteOpResult Write(TagWriteOp op)
@@ -127,7 +122,7 @@ namespace Impinj.OctaneSdk
 
         private TagKillOpResult Kill(TagKillOp op)
         {
-            uint killPassword = op.KillPassword == null ? 0u : op.KillPassword.ToUnsignedInt();
+            uint killPassword = op.KillPassword.ToUnsignedInt();
             if (killPassword == 0)
             {
                 return new TagKillOpResult { Result = KillResultStatus.ZeroKillPassword };
@@ -147,7 +142,7 @@ namespace Impinj.OctaneSdk
         // A zero access password lets any operation through; otherwise it must be given.
         private bool Authorised(TagData accessPassword)
         {
-            return AccessPassword == 0 || (accessPassword != null && accessPassword.ToUnsignedInt() == AccessPassword);
+            return AccessPassword == 0 || accessPassword.ToUnsignedInt() == AccessPassword;
         }
 
         /// <summary>

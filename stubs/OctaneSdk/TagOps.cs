@@ -71,7 +71,6 @@ namespace Impinj.OctaneSdk
     public enum ReadResultStatus
     {
         Success,
-        MemoryOverrun,
         MemoryLocked
     }
 
