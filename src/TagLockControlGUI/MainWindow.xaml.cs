@@ -53,8 +53,8 @@ namespace TagLockControlGUI
         private ViewModel.AppViewModel theViewModel = new ViewModel.AppViewModel();
 
         /// <summary>
-        /// Decides which bit positions decode the lock word. It keeps its last value until a
-        /// completion report brings a TID that matches one of the prefixes below.
+        /// Decides which bit positions decode the lock word. Each completion report sets it from
+        /// the tag's TID, using the prefixes below; any other TID counts as GenericMonza.
         /// </summary>
         private TagType tagType = TagType.GenericMonza;
 
@@ -285,7 +285,9 @@ namespace TagLockControlGUI
                 seq.Ops.Add(readOp569);
 
                 // Adding the sequence alone does nothing. Start begins inventory, and
-                // reader_TagOpComplete stops it after the first completion.
+                // reader_TagOpComplete stops it after the first completion. Earlier sequences
+                // stay on the reader until deleted, so they are cleared first.
+                reader.DeleteAllOpSequences();
                 reader.AddOpSequence(seq);
                 reader.Start();
             }
@@ -330,6 +332,7 @@ namespace TagLockControlGUI
                     // include the kill tag operation
                     tagOpSequence.Ops.Add(killOp);
 
+                    reader.DeleteAllOpSequences();
                     reader.AddOpSequence(tagOpSequence);
                     reader.Start();
                 }
@@ -387,12 +390,13 @@ namespace TagLockControlGUI
                     // The ID is recorded before sending. If the tag does not report success, the
                     // entry is still in the map when the report is handled, and the error box is
                     // shown.
-                    LockOperationsRequested.Add(LOCK_AS_ONE_OPERATION_ID, theViewModel.lockBitsToSet++);
+                    LockOperationsRequested[LOCK_AS_ONE_OPERATION_ID] = theViewModel.lockBitsToSet++;
 
                     // Exactly one op is added above, so the else branch is reached only if that
                     // changes.
                     if (tagOpSequence.Ops.Count != 0)
                     {
+                        reader.DeleteAllOpSequences();
                         reader.AddOpSequence(tagOpSequence);
                         reader.Start();
                     }
@@ -472,6 +476,7 @@ namespace TagLockControlGUI
                     // include the write operation
                     tagOpSequence.Ops.Add(writeOp);
 
+                    reader.DeleteAllOpSequences();
                     reader.AddOpSequence(tagOpSequence);
                     reader.Start();
                 }
@@ -539,6 +544,7 @@ namespace TagLockControlGUI
                     // include the write operation
                     tagOpSequence.Ops.Add(writeOp);
 
+                    reader.DeleteAllOpSequences();
                     reader.AddOpSequence(tagOpSequence);
                     reader.Start();
                 }
@@ -577,8 +583,7 @@ namespace TagLockControlGUI
             {
                 // identify chip type via tid
                 string tid = result.Tag.Tid.ToHexString();
-                // Only a matching prefix changes tagType. An unrecognised TID keeps the type from
-                // an earlier tag, which starts as GenericMonza.
+                // An unrecognised TID is decoded as GenericMonza, not as the type of an earlier tag.
                 if (tid.StartsWith(M730_TID_Identifier) || tid.StartsWith(M750_TID_Identifier) ||  tid.StartsWith(M770_TID_Identifier) || tid.StartsWith(M775_TID_Identifier) || tid.StartsWith(M780_TID_Identifier) || tid.StartsWith(M781_TID_Identifier)  || tid.StartsWith(M830_M850_TID_Identifier))
                 {
                     tagType = TagType.M7xx;
@@ -586,6 +591,10 @@ namespace TagLockControlGUI
                 else if (tid.StartsWith(MR6_TID_Identifier))
                 {
                     tagType = TagType.MonzaR6;
+                }
+                else
+                {
+                    tagType = TagType.GenericMonza;
                 }
 
 
@@ -622,10 +631,12 @@ namespace TagLockControlGUI
                 foreach (KeyValuePair<int, int> e in LockOperationsRequested)
                 {
 
-                    // LOCK_AS_ONE_OPERATION_ID (10) has no case here, so its failure shows only
-                    // the heading text.
                     switch (e.Key)
                     {
+                        case LOCK_AS_ONE_OPERATION_ID:
+                            errorMessage += "\n\tLock operation";
+                            break;
+
                         case SET_KILL_PW_LOCK_ID:
                             errorMessage += "\n\tKill password lock";
                             break;
@@ -798,7 +809,7 @@ namespace TagLockControlGUI
 
                     // A permalock bit shows as PermLocked whatever the lock bit says. When neither
                     // bit is set, the state is Unlocked. When only the lock bit is set, Locked is
-                    // kept and the permalock status is not updated.
+                    // kept and the permalock status shows the bit as not set.
                     if (b)
                     {
                         theViewModel.GetKillPasswordPermalockBitStatus = ViewModel.TagLockBitStatus.BitSet;
@@ -808,6 +819,10 @@ namespace TagLockControlGUI
                     {
                         theViewModel.GetKillPasswordPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                         theViewModel.SetKillPasswordLockState = TagLockState.Unlocked.ToString();
+                    }
+                    else
+                    {
+                        theViewModel.GetKillPasswordPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                     }
 
                     // AP read
@@ -831,6 +846,10 @@ namespace TagLockControlGUI
                     {
                         theViewModel.GetAccessPasswordPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                         theViewModel.SetAccessPasswordLockState = TagLockState.Unlocked.ToString();
+                    }
+                    else
+                    {
+                        theViewModel.GetAccessPasswordPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                     }
 
                     // TID read
@@ -882,6 +901,10 @@ namespace TagLockControlGUI
                         theViewModel.GetEpcPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                         theViewModel.SetEpcLockState = TagLockState.Unlocked.ToString();
                     }
+                    else
+                    {
+                        theViewModel.GetEpcPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
+                    }
 
                     // User mem read
                     if (IsBitSet(value, theViewModel.UserMemoryLockBit))
@@ -904,6 +927,10 @@ namespace TagLockControlGUI
                     {
                         theViewModel.GetUserMemoryPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                         theViewModel.SetUserMemoryLockState = TagLockState.Unlocked.ToString();
+                    }
+                    else
+                    {
+                        theViewModel.GetUserMemoryPermalockBitStatus = ViewModel.TagLockBitStatus.BitNotSet;
                     }
 
                     // TagKill read

@@ -48,9 +48,14 @@ namespace Impinj.OctaneSdk
             sequences.Add(sequence);
         }
 
+        public void DeleteAllOpSequences()
+        {
+            sequences.Clear();
+        }
+
         /// <summary>
         /// Runs the queued sequences in order on the tag, each one whose target matches, and raises
-        /// TagOpComplete for it on the caller's thread; a sequence that ran leaves the queue.
+        /// TagOpComplete for it on the caller's thread; sequences stay queued until deleted.
         /// </summary>
         public void Start()
         {
@@ -72,7 +77,6 @@ namespace Impinj.OctaneSdk
                     continue;
                 }
 
-                sequences.Remove(sequence);
                 TagOpReport report = new TagOpReport();
                 foreach (TagOp op in sequence.Ops)
                 {
