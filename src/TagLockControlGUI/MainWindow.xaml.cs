@@ -253,36 +253,36 @@ namespace TagLockControlGUI
                 // from the reserved memory bank
                 TagOpSequence seq = new TagOpSequence();
                 // RES
-                TagReadOp readOp567 = new TagReadOp();
+                TagReadOp lockBitsReadOp = new TagReadOp();
                 // This read has no TargetTag, so it runs on whichever tag the reader singulates.
                 // Its EPC is then stored for the later targeted operations.
-                readOp567.Id = RES_MEM_OP_ID;
-                readOp567.MemoryBank = MemoryBank.Reserved;
+                lockBitsReadOp.Id = RES_MEM_OP_ID;
+                lockBitsReadOp.MemoryBank = MemoryBank.Reserved;
                 // Reads two 16-bit words (32 bits) starting at word 4 of the reserved bank.
                 // ProcessTagReadOpResult decodes them as the lock word.
-                readOp567.WordPointer = 4;
-                readOp567.WordCount = 2;
+                lockBitsReadOp.WordPointer = 4;
+                lockBitsReadOp.WordCount = 2;
 
                 // access password
-                TagReadOp readOp568 = new TagReadOp();
-                readOp568.Id = GET_ACCESS_PASSWORD_ID;
-                readOp568.MemoryBank = MemoryBank.Reserved;
+                TagReadOp accessPasswordReadOp = new TagReadOp();
+                accessPasswordReadOp.Id = GET_ACCESS_PASSWORD_ID;
+                accessPasswordReadOp.MemoryBank = MemoryBank.Reserved;
                 // By the EPC Gen2 layout, words 2 and 3 of the reserved bank hold the 32-bit
                 // access password.
-                readOp568.WordPointer = 2;
-                readOp568.WordCount = 2;
+                accessPasswordReadOp.WordPointer = 2;
+                accessPasswordReadOp.WordCount = 2;
 
                 // kill password
-                TagReadOp readOp569 = new TagReadOp();
-                readOp569.Id = GET_KILL_PASSWORD_ID;
-                readOp569.MemoryBank = MemoryBank.Reserved;
+                TagReadOp killPasswordReadOp = new TagReadOp();
+                killPasswordReadOp.Id = GET_KILL_PASSWORD_ID;
+                killPasswordReadOp.MemoryBank = MemoryBank.Reserved;
                 // Words 0 and 1 of the reserved bank hold the 32-bit kill password.
-                readOp569.WordPointer = 0;
-                readOp569.WordCount = 2;
+                killPasswordReadOp.WordPointer = 0;
+                killPasswordReadOp.WordCount = 2;
 
-                seq.Ops.Add(readOp567);
-                seq.Ops.Add(readOp568);
-                seq.Ops.Add(readOp569);
+                seq.Ops.Add(lockBitsReadOp);
+                seq.Ops.Add(accessPasswordReadOp);
+                seq.Ops.Add(killPasswordReadOp);
 
                 // Adding the sequence alone does nothing. Start begins inventory, and
                 // reader_TagOpComplete stops it after the first completion. Earlier sequences
@@ -537,7 +537,7 @@ namespace TagLockControlGUI
                     }
 
                     writeOp.MemoryBank = MemoryBank.Reserved;
-                    // Word 0 is the start of the kill password. This matches readOp569.
+                    // Word 0 is the start of the kill password. This matches killPasswordReadOp.
                     writeOp.WordPointer = 0;
                     writeOp.Data = TagData.FromHexString(theViewModel.killPassword);
 
