@@ -706,9 +706,9 @@ namespace TagLockControlGUI
                 int value;
                 // Only successful locks are removed. Failed ones stay in the map for the summary
                 // in reader_TagOpComplete.
-                if (LockOperationsRequested.TryGetValue((int)lockOpResult.OpId, out value))
+                if (LockOperationsRequested.TryGetValue(lockOpResult.OpId, out value))
                 {
-                    LockOperationsRequested.Remove((int)lockOpResult.OpId);
+                    LockOperationsRequested.Remove(lockOpResult.OpId);
                 }
             }
             else
